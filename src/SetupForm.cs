@@ -47,6 +47,9 @@ namespace ChayumiInstaller
             // mid-install by this button.
             btnClose.Click += (s, e) => { if (!_installing) Close(); };
             Controls.Add(btnClose);
+            // Alt+F4 and the taskbar close the form without the header button, so they are
+            // refused here too.
+            FormClosing += (s, e) => { if (_installing) e.Cancel = true; };
 
             // ---------- Ready：选路径 ----------
             _readyPane = new Panel { Location = new Point(1, 148), Size = new Size(ClientSize.Width - 2, ClientSize.Height - 149), BackColor = Color.White };
@@ -282,8 +285,8 @@ namespace ChayumiInstaller
                 return;
             }
 
-            // Set before the thread starts so the header close button ignores clicks for the whole
-            // install; it is cleared only on the UI thread in the success or failure callback.
+            // Set before the thread starts so every close is refused for the whole install; it is
+            // cleared only on the UI thread in the success or failure callback.
             _installing = true;
             // Remembered for the launch button on the done pane, which runs after this method has
             // returned.
@@ -326,9 +329,8 @@ namespace ChayumiInstaller
                     if (IsDisposed) return;
                     BeginInvoke((MethodInvoker)(() =>
                     {
-                        // Cleared before Close so the header close button works again; when
-                        // autoRun is set the form closes straight away and the done pane is never
-                        // shown.
+                        // Cleared before Close so the close is not refused; when autoRun is set
+                        // the form closes straight away and the done pane is never shown.
                         _installing = false;
                         if (autoRun)
                         {
@@ -337,7 +339,7 @@ namespace ChayumiInstaller
                             return;
                         }
                         _progPane.Visible = false;
-                        _donePathLbl.Text = string.Format("已安装至：{0}\n桌面与开始菜单快捷方式已就绪。", dir);
+                        _donePathLbl.Text = string.Format("已安装至：{0}\n{1}快捷方式已就绪。", dir, mkDesk ? "桌面与开始菜单" : "开始菜单");
                         _donePane.Visible = true;
                     }));
                 }

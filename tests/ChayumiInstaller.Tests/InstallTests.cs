@@ -37,16 +37,23 @@ namespace ChayumiInstaller.Tests
             return null;
         }
 
-        [Fact]
-        public void InstallFromFormUnpacksProgramAndShowsDonePane()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void InstallFromFormUnpacksProgramAndShowsDonePane(bool desktop)
         {
             string dir = Path.Combine(_tempRoot, "装这里");
             using (SetupForm form = new SetupForm())
             {
                 form.Show();
                 Find<TextBox>(form, SetupCore.DefaultInstallDir()).Text = dir;
+                Find<CheckBox>(form, "创建桌面快捷方式").Checked = desktop;
                 Find<CheckBox>(form, "安装完成后立即启动 查玉米").Checked = false;
                 Find<Button>(form, "立即安装").PerformClick();
+                // A close that does not come from the header button, as Alt+F4 sends, is refused
+                // while files are written.
+                form.Close();
+                Assert.False(form.IsDisposed, "the form closed during the install");
 
                 Label doneLabel = Find<Label>(form, "安装完成！");
                 Stopwatch sw = Stopwatch.StartNew();
@@ -54,11 +61,14 @@ namespace ChayumiInstaller.Tests
                     Application.DoEvents();
 
                 Assert.True(doneLabel.Visible, "the done pane was not shown");
-                Assert.Contains(doneLabel.Parent.Controls.Cast<Control>(), c => c.Text.Contains("已安装至：" + dir));
+                Control doneText = doneLabel.Parent.Controls.Cast<Control>().Single(c => c.Text.Contains("已安装至：" + dir));
+                Assert.Equal(desktop, doneText.Text.Contains("桌面"));
             }
             string exe = Path.Combine(dir, SetupCore.AppExeName);
             Assert.True(File.Exists(exe));
-            Assert.Contains("URL=" + new Uri(exe).AbsoluteUri, File.ReadAllText(_desktopShortcut));
+            Assert.Equal(desktop, File.Exists(_desktopShortcut));
+            if (desktop)
+                Assert.Contains("URL=" + new Uri(exe).AbsoluteUri, File.ReadAllText(_desktopShortcut));
         }
 
         [Fact]

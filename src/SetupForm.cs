@@ -267,8 +267,8 @@ namespace ChayumiInstaller
                     // name, so picking D:\Apps gives D:\Apps\查玉米 while picking the folder itself
                     // is not nested twice. The test is a plain suffix match on the string, not on
                     // a path segment.
-                    if (!p.EndsWith("查玉米", StringComparison.OrdinalIgnoreCase))
-                        p = Path.Combine(p, "查玉米");
+                    if (!p.EndsWith(SetupCore.ProductFolder, StringComparison.OrdinalIgnoreCase))
+                        p = Path.Combine(p, SetupCore.ProductFolder);
                     _pathBox.Text = p;
                 }
             }

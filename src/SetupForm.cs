@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
-using System.IO.Compression;
-using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 

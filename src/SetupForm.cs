@@ -407,16 +407,16 @@ namespace ChayumiInstaller
 
             // Centre of the logo drawn at the left of the header; the glow, both rings and the dot
             // are placed relative to it.
-            const int ccx = 66, ccy = 74;
-            using (SolidBrush glow2 = new SolidBrush(Color.FromArgb(45, 255, 255, 255)))
-                g.FillEllipse(glow2, ccx - 28, ccy - 28, 56, 56);
+            const int logoX = 66, logoY = 74;
+            using (SolidBrush logoGlow = new SolidBrush(Color.FromArgb(45, 255, 255, 255)))
+                g.FillEllipse(logoGlow, logoX - 28, logoY - 28, 56, 56);
             using (Pen ring = new Pen(Color.FromArgb(220, 255, 255, 255), 2.2f))
             {
-                g.DrawEllipse(ring, ccx - 19, ccy - 19, 38, 38);
-                g.DrawEllipse(ring, ccx - 8, ccy - 8, 16, 16);
+                g.DrawEllipse(ring, logoX - 19, logoY - 19, 38, 38);
+                g.DrawEllipse(ring, logoX - 8, logoY - 8, 16, 16);
             }
             using (SolidBrush dot = new SolidBrush(Color.FromArgb(74, 222, 128)))
-                g.FillEllipse(dot, ccx + 8, ccy - 15, 8, 8);
+                g.FillEllipse(dot, logoX + 8, logoY - 15, 8, 8);
 
             using (Font tFont = new Font("Microsoft YaHei UI", 20f, FontStyle.Bold))
             using (SolidBrush tBrush = new SolidBrush(Color.White))
